@@ -100,6 +100,8 @@ namespace LedKeypad
 
     public partial class LightsTest : PhoneApplicationPage
     {
+        public const string ComGuid = "A7EC9AB4-254D-420d-A896-35CD093BC799";
+        public const string ComAssemblyName = "OddtCom.dll";
         /// <summary>
         /// Read once per arrival into maxBrightness and minBrightness, which bound the intensity
         /// steps.
