@@ -1,7 +1,8 @@
 using System;
+using System.IO;
+using System.Runtime.Remoting;
 using System.Windows;
-using LedKeypad;
-using Microsoft.Phone.Controls;
+using OddtCom;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -10,20 +11,154 @@ namespace LedKeypad.Tests
 {
     public class PageTests
     {
+        private readonly App app = new App();
+
+        private Device Device
+        {
+            get { return (Device)RemotingServices.GetRealProxy(app.Resources["OddtCom"]); }
+        }
+
+        private LightsTest Go(string uri = "/LightsTest.xaml")
+        {
+            app.RootFrame.Navigate(new Uri(uri, UriKind.Relative));
+            return (LightsTest)app.RootFrame.Content;
+        }
+
+        private static void Pump(LightsTest page, double seconds)
+        {
+            page.Dispatcher.Pump(TimeSpan.FromSeconds(seconds));
+        }
+
         [Fact]
         public void NavigatingToThePageBuildsItFromItsXaml()
         {
-            new Application();
-            var frame = new PhoneApplicationFrame();
+            LightsTest page = Go();
 
-            frame.Navigate(new Uri("/LedKeypad;component/LightsTest.xaml", UriKind.Relative));
-
-            var page = Assert.IsType<LightsTest>(frame.Content);
             Assert.Equal("LED KEYPAD", page.ApplicationTitle.Text);
             Assert.Equal("Keypad LED", page.LEDButton.Header);
             Assert.NotNull(page.vCam);
             Assert.Equal(Visibility.Collapsed, page.screenTest.Visibility);
             Assert.Equal(Visibility.Collapsed, page.doneButton.Visibility);
+        }
+
+        [Fact]
+        public void ArrivalShowsTheDeviceStateAndOpensTheSensor()
+        {
+            Device.SetCurrentLevel(30, true, 20, false);
+            Device.AlsCompensationMode = true;
+
+            LightsTest page = Go();
+
+            Assert.True(page.Backlight_control.IsEnabled);
+            Assert.False(page.Backlight_control.IsChecked);
+            Assert.False(page.DecreaseB.IsEnabled);
+            Assert.False(page.IncreaseB.IsEnabled);
+            Assert.Equal("30", page.BLIntesity.Text);
+            Assert.False(page.LEDButton.IsChecked);
+            Assert.False(page.doneButton.IsEnabled);
+            Assert.Equal(Visibility.Collapsed, page.BacklightControl.Visibility);
+            Assert.True(Device.SensorOpen);
+            Assert.True(Device.AlsCompensationMode);
+        }
+
+        [Fact]
+        public void BacklightSwitchTogglesCompensationAndTheSteppers()
+        {
+            Device.SetCurrentLevel(30, true, 20, false);
+            Device.AlsCompensationMode = true;
+            LightsTest page = Go();
+            Device.AlsReading = 80;
+
+            page.Backlight_control.Tap();
+
+            Assert.False(Device.AlsCompensationMode);
+            Assert.Equal(30, Device.ExPowerBrightness);
+            Assert.Equal(20, Device.BatteryBrightness);
+            Assert.False(Device.BatteryEnabled);
+            Assert.True(page.IncreaseB.IsEnabled);
+            Assert.True(page.DecreaseB.IsEnabled);
+
+            page.Backlight_control.Tap();
+
+            Assert.True(Device.AlsCompensationMode);
+            Assert.False(page.IncreaseB.IsEnabled);
+            Assert.False(page.DecreaseB.IsEnabled);
+        }
+
+        [Fact]
+        public void IntensityStepsStopAtTheRegistryLimits()
+        {
+            Device.Registry[Device.BacklightKey + "MaxBrightness"] = 60;
+            Device.Registry[Device.BacklightKey + "MinBrightness"] = 58;
+            Device.SetCurrentLevel(59, true, 59, false);
+            LightsTest page = Go();
+
+            page.IncreaseB.Tap();
+            Assert.Equal("60", page.BLIntesity.Text);
+            Assert.Equal(60, Device.BatteryBrightness);
+            Assert.True(Device.BatteryEnabled);
+            page.IncreaseB.Tap();
+            Assert.Equal(60, Device.ExPowerBrightness);
+
+            page.DecreaseB.Tap();
+            page.DecreaseB.Tap();
+            page.DecreaseB.Tap();
+            Assert.Equal("58", page.BLIntesity.Text);
+            Assert.Equal(58, Device.ExPowerBrightness);
+        }
+
+        [Fact]
+        public void AlsPollShowsTheReadingAndTheDriversLevel()
+        {
+            Device.AlsCompensationMode = true;
+            LightsTest page = Go();
+            Device.AlsReading = 70;
+
+            Pump(page, 1.2);
+            Assert.Equal("70", page.ALSValue.Text);
+            Assert.Equal("70", page.BLIntesity.Text);
+
+            Device.Close();
+            Pump(page, 1);
+            Assert.Equal("0", page.ALSValue.Text);
+        }
+
+        [Fact]
+        public void KeypadLedSwitchLightsTheKeysAndEnablesDone()
+        {
+            LightsTest page = Go();
+
+            page.LEDButton.Tap();
+            Assert.Equal(40, Device.LedKeyLevel);
+            Assert.True(page.doneButton.IsEnabled);
+
+            page.LEDButton.Tap();
+            Assert.Equal(0, Device.LedKeyLevel);
+        }
+
+        [Fact]
+        public void WithoutTheDeviceOnlyTheBacklightSwitchIsDisabled()
+        {
+            Device.Registry.Remove(Device.BacklightKey + "MinBrightness");
+            LightsTest page = Go();
+            Assert.False(page.Backlight_control.IsEnabled);
+            page.LEDButton.Tap();
+            Assert.True(page.doneButton.IsEnabled);
+
+            string dll = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, LightsTest.ComAssemblyName);
+            File.Move(dll, dll + ".away");
+            try
+            {
+                var alone = new App();
+                Assert.NotEqual(0u, (uint)alone.Resources["OddtComStatus"]);
+                Assert.Null(alone.Resources["OddtCom"]);
+                alone.RootFrame.Navigate(new Uri("/LightsTest.xaml", UriKind.Relative));
+                Assert.False(((LightsTest)alone.RootFrame.Content).Backlight_control.IsEnabled);
+            }
+            finally
+            {
+                File.Move(dll + ".away", dll);
+            }
         }
     }
 }
