@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Runtime.Remoting;
 using System.Windows;
+using System.Windows.Media;
+using Microsoft.Phone;
 using OddtCom;
 using Xunit;
 
@@ -158,6 +160,53 @@ namespace LedKeypad.Tests
             finally
             {
                 File.Move(dll + ".away", dll);
+            }
+        }
+
+        [Fact]
+        public void FlashSwitchRecordsWithTheLampAndTurnsItselfOff()
+        {
+            LightsTest page = Go();
+
+            page.FlashButton.Tap();
+            Assert.True(page.doneButton.IsEnabled);
+            Pump(page, 0.5);
+            VideoCamera camera = page.vCam.Source;
+            Assert.True(camera.LampEnabled);
+            Assert.True(camera.IsRecording);
+            Assert.False(page.FlashButton.IsEnabled);
+            Assert.NotEmpty(Directory.GetFiles(IsolatedStore.Folder));
+
+            Pump(page, 5.2);
+            Assert.False(camera.IsRecording);
+            Assert.False(camera.LampEnabled);
+            Assert.False(page.FlashButton.IsChecked);
+            Assert.True(page.FlashButton.IsEnabled);
+            Assert.Empty(Directory.GetFiles(IsolatedStore.Folder));
+
+            page.FlashButton.Tap();
+            Pump(page, 0.5);
+            camera = page.vCam.Source;
+            page.FlashButton.IsChecked = false;
+            Assert.False(camera.IsRecording);
+            Assert.Empty(Directory.GetFiles(IsolatedStore.Folder));
+        }
+
+        [Fact]
+        public void ColourButtonsCoverThePageUntilATap()
+        {
+            LightsTest page = Go();
+            var buttons = new[] { page.buttonR, page.buttonG, page.buttonB, page.buttonW };
+            string[] colours = { "#FFFF0000", "#FF00FF00", "#FF0000FF", "#FFFFFFFF" };
+
+            for (int i = 0; i < buttons.Length; i++)
+            {
+                buttons[i].Tap();
+                Assert.Equal(Visibility.Visible, page.screenTest.Visibility);
+                Assert.Equal(colours[i], ((SolidColorBrush)page.screenTest.Fill).Color.ToString());
+
+                page.screenTest.Tap();
+                Assert.Equal(Visibility.Collapsed, page.screenTest.Visibility);
             }
         }
     }
