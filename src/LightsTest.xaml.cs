@@ -446,13 +446,6 @@ namespace LedKeypad
                     mBatteryEnabled);
                 mBacklightObject.SetLEDKeyLevel(0);
 
-                if (waiter != null && waiter.IsAlive)
-                {
-                    // Aborting runs the waiter's finally block, which resets the flash switch and
-                    // clears cam and handler.
-                    waiter.Abort();
-                }
-
                 if (handler != null)
                 {
                     // Detaching Initialized keeps a late camera start from running cam_Initialized
@@ -470,6 +463,13 @@ namespace LedKeypad
                     }
                     vCam.SetSource(cam);
 
+                }
+
+                if (waiter != null && waiter.IsAlive)
+                {
+                    // Aborting runs the waiter's finally block, which resets the flash switch and
+                    // clears cam and handler, so it comes after the camera is stopped.
+                    waiter.Abort();
                 }
             }
             catch (Exception) { }

@@ -3,6 +3,7 @@ using System.IO;
 using System.Runtime.Remoting;
 using System.Windows;
 using System.Windows.Media;
+using CareTestSequence;
 using Microsoft.Phone;
 using OddtCom;
 using Xunit;
@@ -23,7 +24,7 @@ namespace LedKeypad.Tests
         private LightsTest Go(string uri = "/LightsTest.xaml")
         {
             app.RootFrame.Navigate(new Uri(uri, UriKind.Relative));
-            return (LightsTest)app.RootFrame.Content;
+            return app.RootFrame.Content as LightsTest;
         }
 
         private static void Pump(LightsTest page, double seconds)
@@ -208,6 +209,71 @@ namespace LedKeypad.Tests
                 page.screenTest.Tap();
                 Assert.Equal(Visibility.Collapsed, page.screenTest.Visibility);
             }
+        }
+
+        [Fact]
+        public void DoneInASequenceShowsThePassFailPageAndGoesBack()
+        {
+            LightsTest page = Go("/LightsTest.xaml?context=CareTestSequence");
+            Assert.Equal(Visibility.Visible, page.doneButton.Visibility);
+            Assert.False(page.doneButton.IsEnabled);
+            page.LEDButton.Tap();
+
+            TextWriter console = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                page.doneButton.Tap();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+
+            Assert.Contains("pass/fail page for Keypad LED Test", output.ToString());
+            Assert.Same(page, app.RootFrame.Content);
+            Assert.False(app.RootFrame.CanGoBack);
+        }
+
+        [Fact]
+        public void LeavingRestoresTheDeviceAndStopsTheFlash()
+        {
+            Go("/CareTestSequence;component/PassFailPage.xaml?id=first");
+            Device.SetCurrentLevel(30, true, 20, false);
+            ProdTestData.nTestResults = 3;
+            LightsTest page = Go();
+            page.IncreaseB.Tap();
+            page.LEDButton.Tap();
+            page.FlashButton.Tap();
+            Pump(page, 0.5);
+            VideoCamera camera = page.vCam.Source;
+
+            app.RootFrame.GoBack();
+
+            Assert.False(Device.AlsCompensationMode);
+            Assert.Equal(30, Device.ExPowerBrightness);
+            Assert.Equal(20, Device.BatteryBrightness);
+            Assert.False(Device.BatteryEnabled);
+            Assert.Equal(0, Device.LedKeyLevel);
+            Assert.False(Device.SensorOpen);
+            Assert.False(camera.IsRecording);
+            Assert.False(camera.LampEnabled);
+            Assert.Empty(Directory.GetFiles(IsolatedStore.Folder));
+            Assert.Equal(0, ProdTestData.nTestResults);
+        }
+
+        [Fact]
+        public void BackKeyMarksTheSequenceBackAndGoesBack()
+        {
+            app.Resources.Add("TestSequenceBack", false);
+            Go("/CareTestSequence;component/PassFailPage.xaml?id=first");
+            Go();
+
+            app.RootFrame.PressBackKey();
+
+            Assert.Equal(true, app.Resources["TestSequenceBack"]);
+            Assert.IsType<PassFailPage>(app.RootFrame.Content);
         }
     }
 }
