@@ -105,11 +105,11 @@ namespace Host
             string what = words.Length > 1 ? words[1] : string.Empty;
             if ((what == "max" || what == "min") && words.Length > 2)
             {
-                Device.Registry[Device.BacklightKey + (what == "max" ? "MaxBrightness" : "MinBrightness")] = uint.Parse(words[2]);
+                Device.Registry[what == "max" ? Device.MaxBrightnessEntry : Device.MinBrightnessEntry] = uint.Parse(words[2]);
             }
             else if (what == "remove" && words.Length > 2)
             {
-                Device.Registry.Remove(Device.BacklightKey + (words[2] == "max" ? "MaxBrightness" : "MinBrightness"));
+                Device.Registry.Remove(words[2] == "max" ? Device.MaxBrightnessEntry : Device.MinBrightnessEntry);
             }
             else if (what == "mode" && words.Length > 2)
             {
@@ -145,7 +145,7 @@ namespace Host
             if (app.Resources["OddtCom"] != null)
             {
                 Device d = Device;
-                Console.WriteLine("device: compensation={0} expower={1}/{2} battery={3}/{4} led={5} sensor={6} als={7} max={8} min={9}", d.AlsCompensationMode ? "on" : "off", d.ExPowerBrightness, d.ExPowerEnabled ? "on" : "off", d.BatteryBrightness, d.BatteryEnabled ? "on" : "off", d.LedKeyLevel, d.SensorOpen ? "open" : "closed", d.AlsReading, Limit("MaxBrightness"), Limit("MinBrightness"));
+                Console.WriteLine("device: compensation={0} expower={1}/{2} battery={3}/{4} led={5} sensor={6} als={7} max={8} min={9}", d.AlsCompensationMode ? "on" : "off", d.ExPowerBrightness, d.ExPowerEnabled ? "on" : "off", d.BatteryBrightness, d.BatteryEnabled ? "on" : "off", d.LedKeyLevel, d.SensorOpen ? "open" : "closed", d.AlsReading, Limit(Device.MaxBrightnessEntry), Limit(Device.MinBrightnessEntry));
             }
             VideoCamera camera = (page?.FindName("vCam") as CameraVisualizer)?.Source;
             Console.WriteLine("camera: lamp={0} recording={1}", camera?.LampEnabled == true ? "on" : "off", camera?.IsRecording == true ? "yes" : "no");
@@ -154,9 +154,9 @@ namespace Host
             Console.WriteLine("nTestResults={0} TestSequenceBack={1}", CareTestSequence.ProdTestData.nTestResults, app.Resources["TestSequenceBack"] ?? "none");
         }
 
-        private static string Limit(string name)
+        private static string Limit(string entry)
         {
-            return Device.Registry.TryGetValue(Device.BacklightKey + name, out uint value) ? value.ToString() : "none";
+            return Device.Registry.TryGetValue(entry, out uint value) ? value.ToString() : "none";
         }
     }
 }

@@ -15,7 +15,8 @@ namespace OddtCom
 
     public class Device : RealProxy, IRemotingTypeInfo
     {
-        public const string BacklightKey = "HKEY_LOCAL_MACHINE\\Drivers\\BuiltIn\\Backlight\\";
+        public const string MaxBrightnessEntry = "HKEY_LOCAL_MACHINE\\Drivers\\BuiltIn\\Backlight\\MaxBrightness";
+        public const string MinBrightnessEntry = "HKEY_LOCAL_MACHINE\\Drivers\\BuiltIn\\Backlight\\MinBrightness";
 
         private static readonly string[] InterfaceGuids =
         {
@@ -29,8 +30,8 @@ namespace OddtCom
         public Device()
             : base(typeof(IDisposable))
         {
-            Registry[BacklightKey + "MaxBrightness"] = 100;
-            Registry[BacklightKey + "MinBrightness"] = 10;
+            Registry[MaxBrightnessEntry] = 100;
+            Registry[MinBrightnessEntry] = 10;
         }
 
         /// <summary>Integer values by full entry path, the value name being the last segment.</summary>
@@ -164,11 +165,11 @@ namespace OddtCom
                 return;
             }
             long level = AlsReading;
-            if (Registry.TryGetValue(BacklightKey + "MaxBrightness", out uint max))
+            if (Registry.TryGetValue(MaxBrightnessEntry, out uint max))
             {
                 level = Math.Min(level, max);
             }
-            if (Registry.TryGetValue(BacklightKey + "MinBrightness", out uint min))
+            if (Registry.TryGetValue(MinBrightnessEntry, out uint min))
             {
                 level = Math.Max(level, min);
             }

@@ -91,8 +91,8 @@ namespace LedKeypad.Tests
         [Fact]
         public void IntensityStepsStopAtTheRegistryLimits()
         {
-            Device.Registry[Device.BacklightKey + "MaxBrightness"] = 60;
-            Device.Registry[Device.BacklightKey + "MinBrightness"] = 58;
+            Device.Registry[Device.MaxBrightnessEntry] = 60;
+            Device.Registry[Device.MinBrightnessEntry] = 58;
             Device.SetCurrentLevel(59, true, 59, false);
             LightsTest page = Go();
 
@@ -142,7 +142,7 @@ namespace LedKeypad.Tests
         [Fact]
         public void WithoutTheDeviceOnlyTheBacklightSwitchIsDisabled()
         {
-            Device.Registry.Remove(Device.BacklightKey + "MinBrightness");
+            Device.Registry.Remove(Device.MinBrightnessEntry);
             LightsTest page = Go();
             Assert.False(page.Backlight_control.IsEnabled);
             page.LEDButton.Tap();
