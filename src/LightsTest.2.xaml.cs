@@ -165,7 +165,7 @@ namespace LedKeypad
             }
             catch (System.Exception)
             {
-
+                FlashButton.IsChecked = false;
             }
 
         }
@@ -289,9 +289,9 @@ namespace LedKeypad
         {
             try
             {
-                mBacklightObject.SetALSCompensationMode(mALSCompensated);
-                mBacklightObject.SetCurrentLevel(mExPowerIntensity, mExPowerEnabled, mBatteryIntensity, mBatteryEnabled);
-                mBacklightObject.SetLEDKeyLevel(0);
+                mBacklightObject?.SetALSCompensationMode(mALSCompensated);
+                mBacklightObject?.SetCurrentLevel(mExPowerIntensity, mExPowerEnabled, mBatteryIntensity, mBatteryEnabled);
+                mBacklightObject?.SetLEDKeyLevel(0);
                 if (cam != null)
                 {
                     cam.LampEnabled = false;
@@ -385,7 +385,7 @@ namespace LedKeypad
             }
 
             // Do a pop, instead of setting a flag, for consistancy with other navigation calls.
-            if (NavigationService.CanGoBack)
+            else if (NavigationService.CanGoBack)
             {
                 NavigationService.GoBack();
             }
@@ -459,6 +459,7 @@ namespace LedKeypad
                 catch (Exception e)
                 {
                     Console.Write(e.Message);
+                    return;
                 }
                 this.alsValue = value;
                 ALSValue.Text = alsValue.ToString();

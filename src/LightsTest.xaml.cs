@@ -145,7 +145,7 @@ namespace LedKeypad
         private EventHandler handler;
         private IAlsDiagInterface alsInterface;
         /// <summary>
-        /// Last sensor reading, or 0 after a failed read.
+        /// Last sensor reading; a failed read leaves it unchanged.
         /// </summary>
         private UInt32 alsValue;
         /// <summary>
@@ -222,14 +222,17 @@ namespace LedKeypad
 
             try
             {
-                // The lamp is lit only in cam_Initialized; an exception here leaves the switch on
-                // with no recording.
+                // The lamp is lit only in cam_Initialized; an exception here turns the switch back
+                // off.
                 cam = new VideoCamera();
                 handler = new EventHandler(cam_Initialized);
                 cam.Initialized += handler;
                 vCam.SetSource(cam);
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                FlashButton.IsChecked = false;
+            }
         }
 
         void cam_Initialized(object sender, EventArgs e)
@@ -436,15 +439,16 @@ namespace LedKeypad
             try
             {
                 // Restores the mode and levels saved on arrival and switches the keypad LED off.
-                // One exception skips the rest of this block, but the timer and sensor cleanup
-                // below still run.
-                mBacklightObject.SetALSCompensationMode(mALSCompensated);
-                mBacklightObject.SetCurrentLevel(
+                // Without COM there is no backlight object, and the camera cleanup below still
+                // runs. Any other exception skips the rest of this block, but the timer and sensor
+                // cleanup below still run.
+                mBacklightObject?.SetALSCompensationMode(mALSCompensated);
+                mBacklightObject?.SetCurrentLevel(
                     mExPowerIntensity,
                     mExPowerEnabled,
                     mBatteryIntensity,
                     mBatteryEnabled);
-                mBacklightObject.SetLEDKeyLevel(0);
+                mBacklightObject?.SetLEDKeyLevel(0);
 
                 if (handler != null)
                 {
@@ -506,6 +510,10 @@ namespace LedKeypad
             if (InitializeCom() == true)
             {
                 mBacklightObject.GetALSCompensationMode(out mALSCompensated);
+                // These saved levels are the ones OnNavigatingFrom restores. They are read before
+                // the switch is set, because on a return to the page setting it raises Checked,
+                // which writes them to the device.
+                mBacklightObject.GetCurrentLevel(out mExPowerIntensity, out mExPowerEnabled, out mBatteryIntensity, out mBatteryEnabled);
                 Backlight_control.IsEnabled = true;
                 // The switch is on for manual control, so it shows the inverse of the compensation
                 // mode.
@@ -522,8 +530,6 @@ namespace LedKeypad
                     DecreaseB.IsEnabled = true;
                     IncreaseB.IsEnabled = true;
                 }
-                // These saved levels are the ones OnNavigatingFrom restores.
-                mBacklightObject.GetCurrentLevel(out mExPowerIntensity, out mExPowerEnabled, out mBatteryIntensity, out mBatteryEnabled);
                 intensityValue = mExPowerIntensity;
                 BLIntesity.Text = intensityValue.ToString();
                 // Resets the LED switch and the completion flag, so Done starts disabled on every
@@ -562,12 +568,11 @@ namespace LedKeypad
             string exitNavString = GetExitNavString();
             if (exitNavString.Length > 0)
             {
-                // In a sequence the pass/fail page is requested first, and GoBack is still called
-                // right after whenever back history exists.
+                // In a sequence Done leads to the pass/fail page; elsewhere it only goes back.
                 NavigationService.Navigate(new
                     Uri(exitNavString, UriKind.Relative));
             }
-            if (NavigationService.CanGoBack)
+            else if (NavigationService.CanGoBack)
             {
                 NavigationService.GoBack();
             }
@@ -643,7 +648,7 @@ namespace LedKeypad
 
         private void ReadAlsValue()
         {
-            // Starts at 0, so a failed read shows 0 instead of the previous value.
+            // A failed read leaves the previous value stored and shown.
             UInt32 alsValue = 0;
             if (alsInterface != null)
             {
@@ -653,6 +658,7 @@ namespace LedKeypad
                 }
                 catch (Exception)
                 {
+                    return;
                 }
 
                 this.alsValue = alsValue;

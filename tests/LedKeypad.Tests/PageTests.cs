@@ -62,6 +62,16 @@ namespace LedKeypad.Tests
             Assert.Equal(Visibility.Collapsed, page.BacklightControl.Visibility);
             Assert.True(Device.SensorOpen);
             Assert.True(Device.AlsCompensationMode);
+
+            Go("/CareTestSequence;component/PassFailPage.xaml?id=next");
+            Device.AlsCompensationMode = false;
+            Device.SetCurrentLevel(80, true, 60, true);
+            app.RootFrame.GoBack();
+
+            Assert.True(page.Backlight_control.IsChecked);
+            Assert.Equal("80", page.BLIntesity.Text);
+            Assert.Equal(80, Device.ExPowerBrightness);
+            Assert.Equal(60, Device.BatteryBrightness);
         }
 
         [Fact]
@@ -123,7 +133,7 @@ namespace LedKeypad.Tests
 
             Device.Close();
             Pump(page, 1);
-            Assert.Equal("0", page.ALSValue.Text);
+            Assert.Equal("70", page.ALSValue.Text);
         }
 
         [Fact]
@@ -212,7 +222,7 @@ namespace LedKeypad.Tests
         }
 
         [Fact]
-        public void DoneInASequenceShowsThePassFailPageAndGoesBack()
+        public void DoneInASequenceShowsThePassFailPage()
         {
             LightsTest page = Go("/LightsTest.xaml?context=CareTestSequence");
             Assert.Equal(Visibility.Visible, page.doneButton.Visibility);
@@ -232,8 +242,8 @@ namespace LedKeypad.Tests
             }
 
             Assert.Contains("pass/fail page for Keypad LED Test", output.ToString());
-            Assert.Same(page, app.RootFrame.Content);
-            Assert.False(app.RootFrame.CanGoBack);
+            Assert.IsType<PassFailPage>(app.RootFrame.Content);
+            Assert.True(app.RootFrame.CanGoBack);
         }
 
         [Fact]
