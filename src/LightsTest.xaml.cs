@@ -424,7 +424,7 @@ namespace LedKeypad
             // back.
             if (GetRunContext() == "CareTestSequence")
             {
-                exitNavString = "/CareTestSequence;component/PassFailPage.xaml?id=" + "Keypad LED Test";
+                exitNavString = "/CareTestSequence;component/PassFailPage.xaml?id=Keypad LED Test";
             }
             return exitNavString;
         }
@@ -684,7 +684,7 @@ namespace LedKeypad
             this.ReadAlsValue();
             // Only while the switch is off, that is while compensation is on, the level chosen by
             // the driver is read back into the saved fields and shown.
-            if ((this.Backlight_control.IsChecked == false) && (this.Backlight_control.IsChecked != null))
+            if (this.Backlight_control.IsChecked == false)
             {
                 mBacklightObject.GetCurrentLevel(out mExPowerIntensity, out mExPowerEnabled, out mBatteryIntensity, out mBatteryEnabled);
                 intensityValue = mExPowerIntensity;
